@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Torrimex.Obdatra.UDPChannelDataListener
+namespace Torrimex.Obdatra.NSData
 {
     // Assume all settings pages are byte alignment is 1
     /////////////////////////////////////////////////////

@@ -107,7 +107,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             {
                 case SounderDataMessagesEnum.ModeMessage:
 
-                    SounderMode sounderMode = SounderStructConverter.BytesToSounderMode(data);
+                    NSData.SounderMode sounderMode = SounderStructConverter.BytesToSounderMode(data);
 
                     stateVariableName = "DepthBelowTransducer";
                     // Raw unsigned value as a string, with no unit conversion. It is published
@@ -138,7 +138,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
                 case SounderDataMessagesEnum.SensorMessage:
 
-                    Sensor sensor = SounderStructConverter.BytesToSounderSensor(data);
+                    NSData.Sensor sensor = SounderStructConverter.BytesToSounderSensor(data);
 
                     stateVariableName = "WaterTemperature";
                     // Raw count passed through unscaled: 215 is published as "215", not divided by
