@@ -446,15 +446,15 @@ namespace Torrimex.Obdatra.NSData
         /// Each size constant is the exact byte count the matching BytesTo method accepts. Any
         /// other length throws ArgumentOutOfRangeException before memory is allocated.
         /// </summary>
-        public const int SOUNDER_SETUP_SIZE = 45;
+        public const int SOUNDER_SETUP_SIZE = 37;
 
-        public const int SOUNDER_MODE_SIZE = 20;
+        public const int SOUNDER_MODE_SIZE = 17;
 
-        public const int SOUNDER_PROPERTIES_SIZE = 121;
+        public const int SOUNDER_PROPERTIES_SIZE = 27;
 
-        public const int SOUNDER_SENSOR_SIZE = 21;
+        public const int SOUNDER_SENSOR_SIZE = 25;
 
-        public const int SOUNDER_SENSORSETUP_SIZE = 14;
+        public const int SOUNDER_SENSORSETUP_SIZE = 13;
 
 
         /// <summary>
@@ -494,8 +494,8 @@ namespace Torrimex.Obdatra.NSData
 
 
         /// <summary>
-        /// Returns Marshal.SizeOf(SounderSetup) bytes in host byte order. BytesToSounderSetup takes
-        /// them back only if that count equals SOUNDER_SETUP_SIZE.
+        /// Returns Marshal.SizeOf(SounderSetup) bytes in host byte order, SOUNDER_SETUP_SIZE of them,
+        /// which BytesToSounderSetup takes back.
         /// </summary>
         public static byte[] SounderSetupToBytes(SounderSetup data) // write to NSData
         {
@@ -619,8 +619,8 @@ namespace Torrimex.Obdatra.NSData
         }
 
         /// <summary>
-        /// Output length is Marshal.SizeOf(Sensor), in host byte order. BytesToSounderSensor
-        /// accepts it back only if that equals SOUNDER_SENSOR_SIZE.
+        /// Output length is Marshal.SizeOf(Sensor), SOUNDER_SENSOR_SIZE, in host byte order, which
+        /// BytesToSounderSensor accepts back.
         /// </summary>
         public static byte[] SounderSensorToBytes(Sensor data) // write to NSData
         {
@@ -676,7 +676,7 @@ namespace Torrimex.Obdatra.NSData
         }
 
         /// <summary>
-        /// Output length is Marshal.SizeOf(SensorSetup), not SOUNDER_SENSORSETUP_SIZE.
+        /// Output length is Marshal.SizeOf(SensorSetup), which is SOUNDER_SENSORSETUP_SIZE.
         /// </summary>
         public static byte[] SounderSensorSetupToBytes(SensorSetup data) //write to UDP packet
         {

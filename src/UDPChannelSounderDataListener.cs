@@ -121,15 +121,15 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
         
         /// <summary>
-        /// Mode payloads must be exactly 20 bytes after the 2-byte type; the last accepted payload
+        /// Mode payloads must be exactly 17 bytes after the 2-byte type; the last accepted payload
         /// is kept for change detection.
         /// </summary>
-        private byte[] _PrevModeData = new byte[20];
+        private byte[] _PrevModeData = new byte[17];
 
         /// <summary>
-        /// 21 Bytes Sensor data - PC config in data added
+        /// 25 Bytes Sensor data - PC config in data added
         /// </summary>
-        private byte[] _PrevSensorData = new byte[21];
+        private byte[] _PrevSensorData = new byte[25];
         #endregion
 
         #region  |  Constructors   |
@@ -331,7 +331,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             {
                 bool IsDifferent = false;           //indicate whether data have changed
                 // A packet of 2 bytes or less has a type but no payload and is ignored. Example: a
-                // 22-byte packet gives a 20-byte payload.
+                // 19-byte packet gives a 17-byte payload.
                 byte[] messagePayload = (e.Length > 2) ? new byte[e.Length - 2] : null;
 
                 // check message length
@@ -398,7 +398,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
                         _LastReceivedDataTicks = DateTime.Now.Ticks;
 
-                        // Sensor payloads must be exactly 21 bytes; unlike mode data they are
+                        // Sensor payloads must be exactly 25 bytes; unlike mode data they are
                         // queued every time, changed or not.
                         if (messagePayload.Length != _PrevSensorData.Length)
                         {
