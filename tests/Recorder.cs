@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Torrimex.Obdatra.NSData;
 using Torrimex.Obdatra.UDPChannelDataListener;
 using Xunit;
 
@@ -28,9 +30,10 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
         }
 
         /// <summary>
-        /// Waits up to the timeout for a value of that name, and returns the latest one, or null.
+        /// Waits up to the timeout for a value of that name (and that value, unless null), and
+        /// returns the latest one, or null.
         /// </summary>
-        public UDPStateVariableData? WaitFor(string name, int timeoutMS = 3000)
+        public UDPStateVariableData? WaitFor(string name, string value = null, int timeoutMS = 3000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMS);
             lock (_Received)
@@ -39,7 +42,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
                 {
                     UDPStateVariableData? latest = null;
                     foreach (UDPStateVariableData data in _Received)
-                        if (data.UDPStateVariableName == name)
+                        if (data.UDPStateVariableName == name && (value == null || data.UDPStateVariableValue == value))
                             latest = data;
                     TimeSpan left = end - DateTime.Now;
                     if (latest != null || left <= TimeSpan.Zero)
@@ -53,22 +56,22 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
         /// Sends the packet every quarter second, since the listener may not be bound yet, until a
         /// value of that name arrives; returns it, or null after three seconds.
         /// </summary>
-        public UDPStateVariableData? SendUntil(int port, byte[] packet, string name)
+        public UDPStateVariableData? SendUntil(int port, byte[] packet, string name, string value = null)
         {
             for (int i = 0; i < 12; i++)
             {
                 Udp.Send(port, packet);
-                UDPStateVariableData? data = WaitFor(name, 250);
+                UDPStateVariableData? data = WaitFor(name, value, 250);
                 if (data != null)
                     return data;
             }
             return null;
         }
 
-        public int Count(string name)
+        public int Count(string name, string value)
         {
             lock (_Received)
-                return _Received.FindAll(data => data.UDPStateVariableName == name).Count;
+                return _Received.FindAll(data => data.UDPStateVariableName == name && data.UDPStateVariableValue == value).Count;
         }
     }
 
@@ -80,9 +83,44 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
                 client.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, port));
         }
 
-        public static void Send(int port, string packet)
+        public static byte[] NavBridge(string records)
         {
-            Send(port, Encoding.ASCII.GetBytes(packet));
+            return Encoding.ASCII.GetBytes("<NavBridge>" + records + "</NavBridge>");
+        }
+
+        /// <summary>
+        /// Packet type 50177 and the NSData.SounderMode record, the fields after SourceType zero.
+        /// </summary>
+        public static byte[] ModePacket(STDepthStatus depthStatus, ushort depth, STMode sonarState, STSourceType sourceType)
+        {
+            MemoryStream packet = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(packet);
+            writer.Write((ushort)50177);
+            writer.Write((byte)depthStatus);
+            writer.Write(depth);
+            writer.Write((byte)sonarState);
+            writer.Write((byte)sourceType);
+            writer.Write(new byte[12]);
+            return packet.ToArray();
+        }
+
+        public static byte[] SensorPacket(NSData.Sensor sensor)
+        {
+            byte[] record = SounderStructConverter.SounderSensorToBytes(sensor);
+            byte[] packet = new byte[2 + record.Length];
+            BitConverter.GetBytes((ushort)50192).CopyTo(packet, 0);
+            record.CopyTo(packet, 2);
+            return packet;
+        }
+
+        /// <summary>
+        /// A socket on 127.0.0.1 that gives up a receive after three seconds.
+        /// </summary>
+        public static UdpClient Bind(int port)
+        {
+            UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            client.Client.ReceiveTimeout = 3000;
+            return client;
         }
     }
 }
