@@ -1,6 +1,7 @@
 // Plain stand-in for the two devices the library listens to, the vessel network box (VNIB) and the
-// echo sounder. It answers each get-request with the values given on its command line and sends
-// nothing of its own; it is not a model of either device.
+// echo sounder. It answers each get-request with the values given on its command line; in sounder
+// mode it also sends its mode and sensor packets to the state address once a second, as the sounder
+// does. It is not a model of either device.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security;
 using System.Text;
+using System.Threading;
 using Torrimex.Obdatra.NSData;
 
 namespace Torrimex.Obdatra.Devices
@@ -18,6 +20,8 @@ namespace Torrimex.Obdatra.Devices
             "usage: Devices.exe vnib LISTEN_ADDRESS:PORT REPLY_ADDRESS:PORT [NAME VALUE VALID]...\n" +
             "       Devices.exe sounder CONTROL_ADDRESS:PORT STATE_ADDRESS:PORT depth=N depthstatus=N sonar=N source=N\n" +
             "           temperature=N temperaturesupported=N speed=N speedsupported=N total=N trip=N distancesupported=N";
+
+        static Timer _StateSender;
 
         static int Main(string[] args)
         {
@@ -32,6 +36,14 @@ namespace Torrimex.Obdatra.Devices
                 IPEndPoint replyTo = EndPoint(args[2]);
                 Dictionary<string, string> values = Values(args);
                 Console.WriteLine("{0} stand-in listening on {1}, answering to {2}", args[0], args[1], args[2]);
+                _StateSender = args[0] == "vnib" ? null : new Timer(delegate
+                {
+                    foreach (ushort code in new ushort[] { 49666, 49674 })
+                    {
+                        byte[] state = SounderReply(BitConverter.GetBytes(code), values);
+                        socket.Send(state, state.Length, replyTo);
+                    }
+                }, null, 0, 1000);
                 IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                 while (true)
                 {
