@@ -131,6 +131,14 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
             _SubscriberList = new ArrayList();
 
+            // Set before the threads are started, so each finds it true when it reaches its loop.
+            _Enabled = true;
+
+            _RequestGetMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
+            _RequestGetMessage += "<NavBridge>\n";
+            _RequestGetMessage += "<packet>Request:Get</packet>\n";
+            _RequestGetMessage += "</NavBridge>\n";
+
             // The handler thread starts before any network thread, so it is already waiting when
             // the first packet is queued.
             this.StartReceivedEventHandlerThread();
@@ -146,21 +154,12 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             if (_NetworkAvailabilityHandler.IsNetworkAvailable)
                 HandleNetworkAvailable();
 
-            // Set after the threads are started; they read _Enabled only when they reach their
-            // loops.
-            _Enabled = true;
-
-            _RequestGetMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
-            _RequestGetMessage += "<NavBridge>\n";
-            _RequestGetMessage += "<packet>Request:Get</packet>\n";
-            _RequestGetMessage += "</NavBridge>\n";
-
             SettingsManager.Instance.Register(this);
         }
 
         /// <summary>
-        /// Assigned in the constructor after the network threads may have started, which is why the
-        /// sender thread reads it only once and after the address setup.
+        /// Assigned in the constructor before the network threads start; the sender thread reads it
+        /// once.
         /// </summary>
         readonly string _RequestGetMessage;
 
@@ -365,8 +364,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             // see if the subscriber has implemented the event handler
             Type type = subscriber.GetType();
             // The handler is looked up by name and may be null if the subscriber has no such
-            // method; the subscription is stored anyway and invoking it would then fail in the
-            // handler thread.
+            // method; the subscription is stored anyway and skipped on delivery.
             MethodInfo eventHandler = type.GetMethod(
                 "OnUDPStateVariableChanged",
                 BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
@@ -501,40 +499,51 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
         {
             Torrimex.Obdatra.Common.ThreadMonitor.LogThreadID(Thread.CurrentThread);
 
-            // Receive overwrites this endpoint with each packet's sender, which is how the
-            // zero-byte wakeup is checked for a local source.
-            IPEndPoint ipEndPoint = new IPEndPoint(AppSettingsHelper.UDPChannelDataListenerMulticastAddress, AppSettingsHelper.UDPChannelDataListenerMulticastPort);
-            _UdpClient = new UdpClient();
-            // ReuseAddress lets other sockets on this machine bind the same multicast port.
-            _UdpClient.Client.SetSocketOption(
-                SocketOptionLevel.Socket,
-                SocketOptionName.ReuseAddress,
-                1);
-
-            _UdpClient.Client.Bind(
-                new IPEndPoint(
-                    IPAddress.Any,
-                    AppSettingsHelper.UDPChannelDataListenerMulticastPort));
-
+            // Unset address settings or a failed bind end the thread through the catches below.
             try
             {
-                // A failed group join is ignored; the socket stays bound and can still receive
-                // unicast packets to the port.
-                _UdpClient.JoinMulticastGroup(AppSettingsHelper.UDPChannelDataListenerMulticastAddress, AppSettingsHelper.ChannelDataListenerMulticastTTL);
-            }
-            catch
-            {
-            }
+                // Receive overwrites this endpoint with each packet's sender, which is how the
+                // zero-byte wakeup is checked for a local source.
+                IPEndPoint ipEndPoint = new IPEndPoint(AppSettingsHelper.UDPChannelDataListenerMulticastAddress, AppSettingsHelper.UDPChannelDataListenerMulticastPort);
+                _UdpClient = new UdpClient();
+                // ReuseAddress lets other sockets on this machine bind the same multicast port.
+                _UdpClient.Client.SetSocketOption(
+                    SocketOptionLevel.Socket,
+                    SocketOptionName.ReuseAddress,
+                    1);
+
+                _UdpClient.Client.Bind(
+                    new IPEndPoint(
+                        IPAddress.Any,
+                        AppSettingsHelper.UDPChannelDataListenerMulticastPort));
+
+                try
+                {
+                    // A failed group join is ignored; the socket stays bound and can still receive
+                    // unicast packets to the port.
+                    _UdpClient.JoinMulticastGroup(AppSettingsHelper.UDPChannelDataListenerMulticastAddress, AppSettingsHelper.ChannelDataListenerMulticastTTL);
+                }
+                catch
+                {
+                }
             
-            _LastReceievedTicks = 0;
+                _LastReceievedTicks = 0;
 
-            try
-            {
                 TraceLogFilter.WriteLine(TraceLevel.Info, "Starting UDPChannelDataListener UDPListenerThread");
 
                 while (_Enabled)
                 {
-                    byte[] received = _UdpClient.Receive(ref ipEndPoint);
+                    byte[] received;
+                    try
+                    {
+                        received = _UdpClient.Receive(ref ipEndPoint);
+                    }
+                    catch (SocketException)
+                    {
+                        // A receive error leaves the socket bound, so listening goes on; a closed
+                        // or cleared client throws another exception and ends the thread.
+                        continue;
+                    }
 
                     TraceLogFilter.WriteLine(TraceLevel.Verbose, "UDP message length {0}", received.Length);
                     // A single zero byte from a local address is the shutdown signal sent by
@@ -705,8 +714,8 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             {
                 object target = (object)subscription.Subscriber;
                 // The arguments are this listener and the reading, so a handler must take (sender,
-                // UDPStateVariableData) or Invoke throws.
-                if (target != null)
+                // UDPStateVariableData) or Invoke throws. A subscription without a handler is skipped.
+                if (target != null && subscription.Method != null)
                     InvokeEventHandler(subscription, target, new object[] { this, data });
             }
         }

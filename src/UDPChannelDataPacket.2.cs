@@ -70,20 +70,17 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
     #region 64 Byte Structure
 
-    [StructLayout(LayoutKind.Explicit)]
+    // Sequential with Pack = 1 gives the same offsets as the byte record; explicit offsets would put
+    // the array references at 28 and 60, which a 64-bit process refuses to load.
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct SounderProperties
     {
-        [FieldOffset(0)]
         public Int32 Reserved;
 
         // Device
-        [FieldOffset(4)]
         public Int32 DeviceID;
-        [FieldOffset(8)]
         public Int32 GWRevision;
-        [FieldOffset(12)]
         public Int32 DriverRevisionMajor;
-        [FieldOffset(16)]
         public Int32 DriverRevisionManor;
 
         // Software
@@ -91,44 +88,32 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
         // -> Software Build Date, up to 32 chars
         // -> Software Build Time, up to 32 chars
         // -> Software Rev Major.Manor
-        [FieldOffset(20)]
         public Int32 SWRevisionMajor;
-        [FieldOffset(24)]
         public Int32 SWRevisionManor;
         /// <summary>
         /// The build date and time are fixed 32-byte arrays, so fields after them start at 28 + 32
         /// = 60 and 60 + 32 = 92.
         /// </summary>
-        [FieldOffset(28)]
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
         public byte[] SWBuildDate;
-        [FieldOffset(60)]
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
         public byte[] SWBuildTime;
 
-        [FieldOffset(92)]
         public Int32 SWProtocolVersion;
 
         // Sounder
-        [FieldOffset(96)]
         public Int32 SonarID;
 
         // Sounder Version
-        [FieldOffset(100)]
         public Int32 MaxRangeInCm;
-        [FieldOffset(104)]
         public Int32 ActualLowFrequencyInKHz;
-        [FieldOffset(108)]
         public Int32 ActualHighFrequencyInKHz;
-        [FieldOffset(112)]
         public byte SonarDetailsSupported;
         /// <summary>
         /// SonarDetailsSupported is a single byte at 112, so SonarVersion starts unaligned at 113
         /// and SonarFIFOSize at 117.
         /// </summary>
-        [FieldOffset(113)]
         public Int32 SonarVersion;
-        [FieldOffset(117)]
         public Int32 SonarFIFOSize;
     }
     #endregion 64 Byte Structure

@@ -42,15 +42,14 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             string name = string.Empty;
             string value = string.Empty;
             string valid = string.Empty;
+            // Kept across nodes with the three strings, so the VALID element may come before or
+            // after the name and value of its record.
+            UDPStateVariableState udpStateVariableState = UDPStateVariableState.NotValid;
 
             try
             {
                 while (reader.Read())
                 {
-
-                    // Reset on every node, so a value is stored as Valid only when the VALID
-                    // element is the last of the three read; otherwise it is NotValid.
-                    UDPStateVariableState udpStateVariableState = UDPStateVariableState.NotValid;
 
                     if (reader.NodeType == XmlNodeType.Element)
                     {

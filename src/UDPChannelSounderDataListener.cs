@@ -152,6 +152,8 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             _Subscriptions = new HybridDictionary();
             _LastReceivedEvents = new HybridDictionary();
             _SubscriberList = new ArrayList();
+            // Set before the threads are started, so each finds it true when it reaches its loop.
+            _Enabled = true;
             // The handler thread starts before the network hooks, so it is waiting before any
             // packet can be enqueued.
             StartReceivedEventHandlerThread();
@@ -164,7 +166,6 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
                 // here.
                 HandleNetworkAvailable();
             }
-            _Enabled = true;
         }
 
         #endregion
@@ -249,34 +250,45 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             //debug code to help link thread id to thread name
             Torrimex.Obdatra.Common.ThreadMonitor.LogThreadID(Thread.CurrentThread);
 
-            // Only used as the ref argument to Receive, which overwrites it with each sender's
-            // address.
-            IPEndPoint endpoint = new IPEndPoint( IPAddress.Parse( _AddressToReceiveData ), _PortToReceiveData );
-
-            _UdpClient = new UdpClient();
-            // ReuseAddress lets other processes on this machine bind the same port for the same
-            // multicast stream.
-            _UdpClient.Client.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1 );
-
-            _UdpClient.Client.Bind( new IPEndPoint( IPAddress.Any, _PortToReceiveData ) );
+            // Unset address settings or a failed bind end the thread through the catches below.
             try
             {
-                _UdpClient.JoinMulticastGroup( IPAddress.Parse( _AddressToReceiveData ), AppSettingsHelper.ChannelDataListenerMulticastTTL );
-            }
-            catch
-            {
-                //if failed to join multicast group, that's not the end - we still can get the messages over unicast               
-            }
-            _LastReceivedDataTicks = 0; 
-            try
-            {
+                // Only used as the ref argument to Receive, which overwrites it with each sender's
+                // address.
+                IPEndPoint endpoint = new IPEndPoint( IPAddress.Parse( _AddressToReceiveData ), _PortToReceiveData );
+
+                _UdpClient = new UdpClient();
+                // ReuseAddress lets other processes on this machine bind the same port for the same
+                // multicast stream.
+                _UdpClient.Client.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1 );
+
+                _UdpClient.Client.Bind( new IPEndPoint( IPAddress.Any, _PortToReceiveData ) );
+                try
+                {
+                    _UdpClient.JoinMulticastGroup( IPAddress.Parse( _AddressToReceiveData ), AppSettingsHelper.ChannelDataListenerMulticastTTL );
+                }
+                catch
+                {
+                    //if failed to join multicast group, that's not the end - we still can get the messages over unicast               
+                }
+                _LastReceivedDataTicks = 0; 
                 TraceLogFilter.WriteLine( TraceLevel.Info, "Starting UDPChannelSounderDataListener UDPListenerThread" );
 
                 while (_Enabled)
                 {
                     // Blocks until a datagram arrives; closing the client from another thread ends
                     // the wait with an exception caught below.
-                    byte[] data = _UdpClient.Receive( ref endpoint );
+                    byte[] data;
+                    try
+                    {
+                        data = _UdpClient.Receive( ref endpoint );
+                    }
+                    catch (SocketException)
+                    {
+                        // A receive error leaves the socket bound, so listening goes on; a closed
+                        // or cleared client throws another exception and ends the thread.
+                        continue;
+                    }
                     TraceLogFilter.WriteLine( TraceLevel.Verbose, "UDP message length {0}", data.Length );
                     EnqueueReceivedEventMessage(data);
                 }
@@ -523,10 +535,10 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             foreach (UDPChannelDataListenerSubscription subscription in entry)
             {
                 object subscriber = subscription.Subscriber;
-                if (subscriber != null)
+                if (subscriber != null && subscription.Method != null)
                 {
                     // Handlers get (listener, data); a subscriber without an
-                    // OnUDPStateVariableChanged method has a null Method and throws here.
+                    // OnUDPStateVariableChanged method has a null Method and is skipped.
                     InvokeEventHandler( subscription, subscriber, new object[]{this, data} );
                 }
             }
@@ -609,7 +621,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             _SubscriberList.Add( subscriber );
             Type type = subscriber.GetType();
             // The handler is looked up by name, public or not; null is stored when no such method
-            // exists.
+            // exists, and such a subscription is skipped on delivery.
             MethodInfo onEvent = type.GetMethod( "OnUDPStateVariableChanged", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic );
 
             try

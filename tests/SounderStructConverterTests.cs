@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace Torrimex.Obdatra.NSData.Tests
@@ -31,6 +32,9 @@ namespace Torrimex.Obdatra.NSData.Tests
 
             Assert.Equal(SounderStructConverter.SOUNDER_SENSOR_SIZE, bytes.Length);
             Assert.Equal(sensor, SounderStructConverter.BytesToSounderSensor(bytes));
+
+            SensorSetup setup = new SensorSetup { PitchOffset = 1, Year = 2026, UTCOffset = -3, Units = 2 };
+            Assert.Equal(setup, SounderStructConverter.BytesToSounderSensorSetup(SounderStructConverter.SounderSensorSetupToBytes(setup)));
         }
 
         [Fact]
@@ -68,6 +72,10 @@ namespace Torrimex.Obdatra.NSData.Tests
             Assert.Equal(STSupportedStatus.STSupportedSupported, properties.UnitDataSupported);
             Assert.Equal(STSupportedStatus.STSupportedNotSupported, properties.AlarmDeepUpperLimit);
             Assert.Equal(STSupportedStatus.STSupportedUnknown, properties.LocationSupported);
+
+            Type record = typeof(UDPChannelDataListener.SounderProperties);
+            Assert.Equal(121, Marshal.SizeOf(record));
+            Assert.Equal(92, (int)Marshal.OffsetOf(record, "SWProtocolVersion"));
         }
 
         [Fact]
