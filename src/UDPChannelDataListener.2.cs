@@ -714,7 +714,8 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             {
                 object target = (object)subscription.Subscriber;
                 // The arguments are this listener and the reading, so a handler must take (sender,
-                // UDPStateVariableData) or Invoke throws. A subscription without a handler is skipped.
+                // UDPStateVariableData) or Invoke throws. A subscription without a handler is
+                // skipped.
                 if (target != null && subscription.Method != null)
                     InvokeEventHandler(subscription, target, new object[] { this, data });
             }
