@@ -53,37 +53,6 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
         }
 
         [Fact]
-        public void SounderWithoutSettingsLeavesTheProgramRunning()
-        {
-            // A folder without SounderNetworkSettings.xml; the assemblies load from beside this one.
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = folder;
-            AppDomain domain = AppDomain.CreateDomain("NoSettings", null, setup);
-            try
-            {
-                NoSettings probe = (NoSettings)domain.CreateInstanceFromAndUnwrap(typeof(NoSettings).Assembly.Location, typeof(NoSettings).FullName);
-                Assert.Equal("still running", probe.Subscribe());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                Directory.Delete(folder);
-            }
-        }
-
-        public class NoSettings : MarshalByRefObject
-        {
-            public string Subscribe()
-            {
-                UDPChannelSounderDataListenerFacade.Subscribe(new Recorder(), "SonarState");
-                System.Threading.Thread.Sleep(500);
-                return "still running";
-            }
-        }
-
-        [Fact]
         public void SimulateModeUsesSimulatorPorts()
         {
             Assert.Equal("request 49666, SonarState=Standby Valid", RunInOwnDomain(SimulateSounder));

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Torrimex.Obdatra.NSData;
@@ -17,6 +19,34 @@ namespace Torrimex.Obdatra.UDPChannelDataListener.Tests
             Recorder recorder = new Recorder();
             UDPChannelSounderDataListenerFacade.Subscribe(recorder, name);
             return recorder;
+        }
+
+        [Fact]
+        public void ProgramWithoutSounderSettingsKeepsRunning()
+        {
+            // The example host as its own process, since the test host outlives an unhandled
+            // exception on a thread and a program does not; its folder has no SounderNetworkSettings.xml.
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                if (Path.GetFileName(file) != "SounderNetworkSettings.xml")
+                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+
+            ProcessStartInfo start = new ProcessStartInfo("mono", "ConsoleHost.exe SonarState");
+            start.WorkingDirectory = folder;
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            using (Process host = Process.Start(start))
+            {
+                bool endedEarly = host.WaitForExit(2000);
+                host.StandardInput.WriteLine();
+
+                Assert.False(endedEarly);
+                Assert.True(host.WaitForExit(10000));
+                Assert.Equal(0, host.ExitCode);
+            }
+            Directory.Delete(folder, true);
         }
 
         [Fact]
