@@ -124,12 +124,12 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
         /// Mode payloads must be exactly 17 bytes after the 2-byte type; the last accepted payload
         /// is kept for change detection.
         /// </summary>
-        private byte[] _PrevModeData = new byte[17];
+        private byte[] _PrevModeData = new byte[NSData.SounderStructConverter.SOUNDER_MODE_SIZE];
 
         /// <summary>
         /// 25 Bytes Sensor data - PC config in data added
         /// </summary>
-        private byte[] _PrevSensorData = new byte[25];
+        private byte[] _PrevSensorData = new byte[NSData.SounderStructConverter.SOUNDER_SENSOR_SIZE];
         #endregion
 
         #region  |  Constructors   |
