@@ -475,19 +475,19 @@ namespace Torrimex.Obdatra.NSData
             }
 
             // 1. Allocate memory
-            System.IntPtr data1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderSetup)));
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderSetup)));
 
             // 2. Copy byte data into unmanaged memory
 
-            Marshal.Copy(data, 0, data1, data.Length);
+            Marshal.Copy(data, 0, dataPtr, data.Length);
 
             // 3. Create a new managed structure with the unmanaged memory block
 
-            object obj = Marshal.PtrToStructure(data1, typeof(SounderSetup));
+            object obj = Marshal.PtrToStructure(dataPtr, typeof(SounderSetup));
 
             //4. Free the unmanaged memory
 
-            Marshal.FreeCoTaskMem(data1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return (SounderSetup)obj;
         }
@@ -500,17 +500,17 @@ namespace Torrimex.Obdatra.NSData
         public static byte[] SounderSetupToBytes(SounderSetup data) // write to NSData
         {
             // 3. put it into unmanaged memory
-            System.IntPtr nsData1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
-            Marshal.StructureToPtr(data, nsData1, true);
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
+            Marshal.StructureToPtr(data, dataPtr, true);
 
             byte[] result = new byte[Marshal.SizeOf(data)];
-            Marshal.Copy(nsData1, result, 0, Marshal.SizeOf(data));
+            Marshal.Copy(dataPtr, result, 0, Marshal.SizeOf(data));
 
             // 1. Destroy it if you are sure to loose it 
-            Marshal.DestroyStructure(nsData1, typeof(SounderSetup));
+            Marshal.DestroyStructure(dataPtr, typeof(SounderSetup));
 
             // 2. Free it even if you could reused the pointer after the reference died
-            Marshal.FreeCoTaskMem(nsData1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return result;
         }
@@ -533,19 +533,19 @@ namespace Torrimex.Obdatra.NSData
             }
 
             // 1. Allocate memory
-            System.IntPtr noDataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderMode)));
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderMode)));
 
             // 2. Copy byte data into unmanaged memory
 
-            Marshal.Copy(data, 0, noDataPtr, data.Length);
+            Marshal.Copy(data, 0, dataPtr, data.Length);
 
             // 3. Create a new managed structure with the unmanaged memory block
 
-            object mode = Marshal.PtrToStructure(noDataPtr, typeof(SounderMode));
+            object mode = Marshal.PtrToStructure(dataPtr, typeof(SounderMode));
 
             //4. Free the unmanaged memory
 
-            Marshal.FreeCoTaskMem(noDataPtr);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return (SounderMode)mode;
         }
@@ -567,19 +567,19 @@ namespace Torrimex.Obdatra.NSData
             }
 
             // 1. Allocate memory
-            System.IntPtr noDataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderProperties)));
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SounderProperties)));
 
             // 2. Copy byte data into unmanaged memory
 
-            Marshal.Copy(data, 0, noDataPtr, data.Length);
+            Marshal.Copy(data, 0, dataPtr, data.Length);
 
             // 3. Create a new managed structure with the unmanaged memory block
 
-            object properties = Marshal.PtrToStructure(noDataPtr, typeof(SounderProperties));
+            object properties = Marshal.PtrToStructure(dataPtr, typeof(SounderProperties));
 
             //4. Free the unmanaged memory
 
-            Marshal.FreeCoTaskMem(noDataPtr);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return (SounderProperties)properties;
         }
@@ -601,19 +601,19 @@ namespace Torrimex.Obdatra.NSData
             }
 
             // 1. Allocate memory
-            System.IntPtr data1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(Sensor)));
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(Sensor)));
 
             // 2. Copy byte data into unmanaged memory
 
-            Marshal.Copy(data, 0, data1, data.Length);
+            Marshal.Copy(data, 0, dataPtr, data.Length);
 
             // 3. Create a new managed structure with the unmanaged memory block
 
-            object obj = Marshal.PtrToStructure(data1, typeof(Sensor));
+            object obj = Marshal.PtrToStructure(dataPtr, typeof(Sensor));
 
             //4. Free the unmanaged memory
 
-            Marshal.FreeCoTaskMem(data1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return (Sensor)obj;
         }
@@ -625,17 +625,17 @@ namespace Torrimex.Obdatra.NSData
         public static byte[] SounderSensorToBytes(Sensor data) // write to NSData
         {
             // 3. put it into unmanaged memory
-            System.IntPtr nsData1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
-            Marshal.StructureToPtr(data, nsData1, true);
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
+            Marshal.StructureToPtr(data, dataPtr, true);
 
             byte[] result = new byte[Marshal.SizeOf(data)];
-            Marshal.Copy(nsData1, result, 0, Marshal.SizeOf(data));
+            Marshal.Copy(dataPtr, result, 0, Marshal.SizeOf(data));
 
             // 1. Destroy it if you are sure to loose it 
-            Marshal.DestroyStructure(nsData1, typeof(Sensor));
+            Marshal.DestroyStructure(dataPtr, typeof(Sensor));
 
             // 2. Free it even if you could reused the pointer after the reference died
-            Marshal.FreeCoTaskMem(nsData1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return result;
         }
@@ -658,19 +658,19 @@ namespace Torrimex.Obdatra.NSData
             }
 
             // 1. Allocate memory
-            System.IntPtr data1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SensorSetup)));
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(SensorSetup)));
 
             // 2. Copy byte data into unmanaged memory
 
-            Marshal.Copy(data, 0, data1, data.Length);
+            Marshal.Copy(data, 0, dataPtr, data.Length);
 
             // 3. Create a new managed structure with the unmanaged memory block
 
-            object obj = Marshal.PtrToStructure(data1, typeof(SensorSetup));
+            object obj = Marshal.PtrToStructure(dataPtr, typeof(SensorSetup));
 
             //4. Free the unmanaged memory
 
-            Marshal.FreeCoTaskMem(data1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return (SensorSetup)obj;
         }
@@ -681,17 +681,17 @@ namespace Torrimex.Obdatra.NSData
         public static byte[] SounderSensorSetupToBytes(SensorSetup data) //write to UDP packet
         {
             // 3. put it into unmanaged memory
-            System.IntPtr nsData1 = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
-            Marshal.StructureToPtr(data, nsData1, true);
+            System.IntPtr dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(data));
+            Marshal.StructureToPtr(data, dataPtr, true);
 
             byte[] result = new byte[Marshal.SizeOf(data)];
-            Marshal.Copy(nsData1, result, 0, Marshal.SizeOf(data));
+            Marshal.Copy(dataPtr, result, 0, Marshal.SizeOf(data));
 
             // 1. Destroy it if you are sure to loose it 
-            Marshal.DestroyStructure(nsData1, typeof(SensorSetup));
+            Marshal.DestroyStructure(dataPtr, typeof(SensorSetup));
 
             // 2. Free it even if you could reused the pointer after the reference died
-            Marshal.FreeCoTaskMem(nsData1);
+            Marshal.FreeCoTaskMem(dataPtr);
 
             return result;
         }

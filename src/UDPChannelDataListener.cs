@@ -712,7 +712,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             // notify all quads about the events
             foreach (UDPChannelDataListenerSubscription subscription in subscribers)
             {
-                object target = (object)subscription.Subscriber;
+                object target = subscription.Subscriber;
                 // The arguments are this listener and the reading, so a handler must take (sender,
                 // UDPStateVariableData) or Invoke throws. A subscription without a handler is
                 // skipped.

@@ -53,8 +53,8 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 
         public override bool Equals(object obj)
         {
-            UDPChannelDataListenerSubscription un = obj as UDPChannelDataListenerSubscription;
-            if (un == null)
+            UDPChannelDataListenerSubscription other = obj as UDPChannelDataListenerSubscription;
+            if (other == null)
             {
                 return false;
             }
@@ -62,7 +62,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
             // The casts force reference comparison of the MethodInfo instances instead of
             // MethodInfo's equality operator. Two subscriptions whose subscribers were both
             // collected compare equal when the method matches, since both sides read null.
-            return (un.Subscriber == this.Subscriber && (object)un.Method == (object)this.Method);
+            return (other.Subscriber == this.Subscriber && (object)other.Method == (object)this.Method);
         }
 
         public override int GetHashCode() { return base.GetHashCode(); }

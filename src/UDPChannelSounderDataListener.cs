@@ -337,14 +337,14 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
 			_UdpClient = null;
 		}
 
-       private void EnqueueReceivedEventMessage(byte[] e)
+       private void EnqueueReceivedEventMessage(byte[] packet)
         {
             lock (_ReceivedEventQueue)
             {
                 bool IsDifferent = false;           //indicate whether data have changed
                 // A packet of 2 bytes or less has a type but no payload and is ignored. Example: a
                 // 19-byte packet gives a 17-byte payload.
-                byte[] messagePayload = (e.Length > 2) ? new byte[e.Length - 2] : null;
+                byte[] messagePayload = (packet.Length > 2) ? new byte[packet.Length - 2] : null;
 
                 // check message length
                 // return if we have received empty message
@@ -353,10 +353,10 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
                     return;
                 }
 
-                Buffer.BlockCopy(e, 2, messagePayload, 0, e.Length - 2);
+                Buffer.BlockCopy(packet, 2, messagePayload, 0, packet.Length - 2);
 
                 // Get the packet type
-                int iPacketType = BitConverter.ToInt16( e, 0 ) & 0xffff;
+                int iPacketType = BitConverter.ToInt16( packet, 0 ) & 0xffff;
 
                 SounderDataMessagesEnum messageType = SounderDataMessagesEnum.ModeMessage;
 
@@ -478,8 +478,8 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
                                 lock (_Subscriptions)
                                 {
                                     //Parse the packet data and fill the property
-                                    UDPChannelSounderDataPacket userPacket = new UDPChannelSounderDataPacket(packetType, packetData);
-                                    foreach (UDPStateVariableData item in userPacket.StateVariables)
+                                    UDPChannelSounderDataPacket sounderPacket = new UDPChannelSounderDataPacket(packetType, packetData);
+                                    foreach (UDPStateVariableData item in sounderPacket.StateVariables)
                                     {
                                         subscriptionExists = _Subscriptions.Contains( item.UDPStateVariableName );
                                         if (subscriptionExists)

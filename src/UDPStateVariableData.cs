@@ -21,11 +21,11 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
         /// <summary>
         /// Plain value holder; a default instance has null name and value.
         /// </summary>
-        public UDPStateVariableData(string uDPStateVariableName, string uDPStateVariableValue, UDPStateVariableState uDPStateVariableState)
+        public UDPStateVariableData(string udpStateVariableName, string udpStateVariableValue, UDPStateVariableState udpStateVariableState)
         {
-            UDPStateVariableName = uDPStateVariableName;
-            UDPStateVariableValue = uDPStateVariableValue;
-            UDPStateVariableState = uDPStateVariableState;
+            UDPStateVariableName = udpStateVariableName;
+            UDPStateVariableValue = udpStateVariableValue;
+            UDPStateVariableState = udpStateVariableState;
         }
 
         public override string ToString()
